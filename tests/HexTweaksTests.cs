@@ -1,0 +1,136 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using State = GameManager.LevelOverrideState;
+
+// The stand-in's world is static: one test at a time, each in a fresh world.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class HexTweaksTests
+{
+    private readonly HexTweaks mod = new HexTweaks();
+    private readonly ItemDB items = ETGMod.Databases.Items = new ItemDB();
+    private readonly PlayerController player = Player("PlayerGuide(Clone)");
+    private readonly StringWriter console = new StringWriter();
+
+    public HexTweaksTests()
+    {
+        GameManager.Instance = new GameObject("GameManager").AddComponent<GameManager>();
+        GameManager.Instance.AllPlayers = new[] { player };
+        GameObject.Scene.Clear();
+        Console.SetOut(console);
+        mod.Init();
+        mod.Start();
+    }
+
+    private static PlayerController Player(string name)
+    {
+        PlayerController player = new GameObject(name).AddComponent<PlayerController>();
+        player.CharacterUsesRandomGuns = true;
+        return player;
+    }
+
+    [Fact]
+    public void InitChangesTheItemsAndExitRestoresThem()
+    {
+        var tigerEye = (EyeOfTheTigerItem)items["EyeOfTheTiger"];
+        PlayerOrbital orbital = ((PlayerOrbitalItem)items["IounStone_OrangeItem"]).OrbitalPrefab;
+        var condenser = (BulletStatusEffectItem)items["Condenser"];
+        Assert.Equal(0.15f, tigerEye.ChanceToIgnoreDamage, 5);
+        Assert.Equal(1.25f, tigerEye.DamageMultiplier);
+        Assert.Equal(0.25f, orbital.shootCooldown);
+        Assert.Equal(3f, orbital.shootProjectile.baseData.damage);
+        Assert.Equal(0.15f, condenser.chanceOfActivating, 5);
+        Assert.Contains("almost as deadly", items["Sawedoff_Shotgun"].longDescription);
+        Assert.True(items["SmallHeart"].GetComponent<RobotFix>() && items["FullHeart"].GetComponent<RobotFix>());
+        Assert.True(items["KeyBullet"].GetComponent<BossRushFix>());
+        Assert.True(items["ArtfulDodger_ChallengeGun"].GetComponent<LaserSightBouncer>());
+
+        mod.Exit();
+        Assert.Equal(0.1f, tigerEye.ChanceToIgnoreDamage);
+        Assert.Equal(1.05f, tigerEye.DamageMultiplier);
+        Assert.Equal(1f, orbital.shootCooldown);
+        Assert.Equal(1.5f, orbital.shootProjectile.baseData.damage);
+        Assert.Equal(0.1f, condenser.chanceOfActivating);
+        Assert.Contains("just as deadly", items["Sawedoff_Shotgun"].longDescription);
+        Assert.Null(items["SmallHeart"].GetComponent<RobotFix>() ?? items["FullHeart"].GetComponent<RobotFix>());
+        Assert.Null(items["KeyBullet"].GetComponent<BossRushFix>());
+        Assert.Null(items["ArtfulDodger_ChallengeGun"].GetComponent<LaserSightBouncer>());
+        Assert.Null(GameManager.Instance.OnNewLevelFullyLoaded);
+    }
+
+    [Fact]
+    public void BlessedFixMarksBlessedPlayersOnFloorOneOnly()
+    {
+        PlayerController cultist = Player("PlayerCoopCultist(Clone)");
+        cultist.CharacterUsesRandomGuns = false;
+        GameManager.Instance.AllPlayers = new[] { player, cultist };
+
+        GameManager.Instance.OnNewLevelFullyLoaded(2);
+        Assert.False(player.HasReceivedNewGunThisFloor);
+
+        GameManager.Instance.OnNewLevelFullyLoaded(1);
+        Assert.True(player.HasReceivedNewGunThisFloor);
+        Assert.False(cultist.HasReceivedNewGunThisFloor);
+    }
+
+    private Gun HoldGun() => player.inventory.AddGunToInventory((Gun)items["Sawedoff_Shotgun"]);
+
+    [Fact]
+    public void ForcedGunChangeSwapsToThePeaShooter()
+    {
+        Gun oldGun = HoldGun();
+        oldGun.IsFiring = true;
+
+        ETGModConsole.Commands.Run("desperate_gun_change true");
+
+        Assert.Equal("Pea_Shooter(Clone)", player.CurrentGun.name);
+        Assert.False(oldGun.IsFiring);
+        Assert.True(oldGun == null);
+    }
+
+    [Theory]
+    [InlineData(true, true, 2f, false, false, State.NONE, null)]
+    [InlineData(true, true, 3f, true, false, State.NONE, null)]
+    [InlineData(true, true, 3f, false, false, State.NONE, "THAT desperate")]
+    [InlineData(true, false, 1f, true, false, State.NONE, "THAT desperate")]
+    [InlineData(false, true, 1f, true, false, State.NONE, "not Blessed")]
+    [InlineData(true, true, 1f, false, true, State.NONE, "while dead")]
+    [InlineData(true, true, 1f, false, false, State.CHARACTER_PAST, "time and place")]
+    [InlineData(true, true, 1f, false, false, State.END_TIMES, "time and place")]
+    [InlineData(true, true, 1f, false, false, State.TUTORIAL, "time and place")]
+    public void GunChangeNeedsADesperateBlessedPlayerInTheGungeon(bool blessed, bool inCombat, float health, bool bossRoom, bool ghost, State state, string refusal)
+    {
+        Gun oldGun = HoldGun();
+        player.CharacterUsesRandomGuns = blessed;
+        player.IsInCombat = inCombat;
+        player.healthHaver.currentHealth = health;
+        player.CurrentRoom.area.PrototypeRoomCategory = bossRoom ? PrototypeDungeonRoom.RoomCategory.BOSS : PrototypeDungeonRoom.RoomCategory.NORMAL;
+        player.IsGhost = ghost;
+        GameManager.Instance.CurrentLevelOverrideState = state;
+
+        ETGModConsole.Commands.Run("desperate_gun_change");
+
+        Assert.Equal(refusal == null ? "Pea_Shooter(Clone)" : oldGun.name, player.CurrentGun.name);
+        if (refusal != null) Assert.Contains(refusal, console.ToString());
+    }
+
+    [Fact]
+    public void GunChangeWithoutAPlayerSaysSo()
+    {
+        GameManager.Instance.AllPlayers = new PlayerController[0];
+        ETGModConsole.Commands.Run("desperate_gun_change true");
+        Assert.Contains("Something important doesn't exist", console.ToString());
+    }
+
+    [Fact]
+    public void StatModConstructorBuildsTheModifier()
+    {
+        StatModifier modifier = mod.StatModConstructor(PlayerStats.StatType.Damage, StatModifier.ModifyMethod.MULTIPLICATIVE, 1.2f);
+        Assert.Equal(PlayerStats.StatType.Damage, modifier.statToBoost);
+        Assert.Equal(StatModifier.ModifyMethod.MULTIPLICATIVE, modifier.modifyType);
+        Assert.Equal(1.2f, modifier.amount);
+    }
+}
