@@ -133,4 +133,46 @@ public class HexTweaksTests
         Assert.Equal(StatModifier.ModifyMethod.MULTIPLICATIVE, modifier.modifyType);
         Assert.Equal(1.2f, modifier.amount);
     }
+
+    private readonly Vector3 place = new Vector3(4f, 2f, 0f);
+    private static bool SpawnedAt(string name, Vector3 place) => GameObject.Scene.Any(o => o.name == name + "(Clone)" && o.transform.position.x == place.x);
+
+    [Theory]
+    [InlineData(true, false, 1.5f, true, false)]
+    [InlineData(true, false, 0f, false, false)]
+    [InlineData(true, true, 0f, false, true)]
+    [InlineData(false, false, 1.5f, false, true)]
+    public void RobotFixTurnsHeartsIntoArmor(bool robot, bool coop, float healAmount, bool armor, bool heartStays)
+    {
+        if (robot) player.name = "PlayerRobot(Clone)";
+        if (coop) GameManager.Instance.AllPlayers = new[] { player, Player("PlayerCoopCultist(Clone)") };
+        GameObject heart = UnityEngine.Object.Instantiate(items["FullHeart"].gameObject);
+        heart.GetComponent<HealthPickup>().healAmount = healAmount;
+
+        GameObject spawned = LootEngine.SpawnItem(heart, place, Vector2.up, 0f, true, true);
+
+        Assert.Equal(heartStays, (bool)spawned);
+        Assert.Equal(armor, SpawnedAt("ArmorPiece", place));
+    }
+
+    [Theory]
+    [InlineData(GameManager.GameMode.BOSSRUSH, false)]
+    [InlineData(GameManager.GameMode.NORMAL, true)]
+    public void BossRushFixReplacesKeys(GameManager.GameMode mode, bool keyStays)
+    {
+        GameManager.Instance.CurrentGameMode = mode;
+
+        GameObject key = LootEngine.SpawnItem(items["KeyBullet"].gameObject, place, Vector2.up, 0f, true, true);
+
+        Assert.Equal(keyStays, (bool)key);
+        Assert.Equal(!keyStays, new[] { "SmallHeart", "FullHeart", "Ammo_Pickup", "ArmorPiece" }.Any(name => SpawnedAt(name, place)));
+    }
+
+    [Fact]
+    public void PierceAdderGivesProjectilesPierce()
+    {
+        Projectile projectile = new GameObject("Projectile").AddComponent<Projectile>();
+        new GameObject("Gun").AddComponent<PierceAdder>().PostProcessProjectile(projectile);
+        Assert.Equal(1, projectile.GetComponent<PierceProjModifier>().penetration);
+    }
 }
