@@ -175,4 +175,62 @@ public class HexTweaksTests
         new GameObject("Gun").AddComponent<PierceAdder>().PostProcessProjectile(projectile);
         Assert.Equal(1, projectile.GetComponent<PierceProjModifier>().penetration);
     }
+
+    private static SpeculativeRigidbody Wall(float x, float normalX, float normalY, bool breakable = false) =>
+        new SpeculativeRigidbody { facePoint = new Vector2(x, 0f), faceNormal = new Vector2(normalX, normalY), minorBreakable = breakable ? new MinorBreakable() : null };
+
+    // The challenge gun held at the origin, aiming along +x at a wall 5 units away.
+    private Gun ChallengeGun(bool doubleWide, params SpeculativeRigidbody[] walls)
+    {
+        PhysicsEngine.Instance.Walls = walls.Append(Wall(5f, -1f, 0f)).ToList();
+        Gun gun = player.inventory.AddGunToInventory((Gun)items["ArtfulDodger_ChallengeGun"]);
+        gun.barrelOffset = new GameObject("Barrel").transform;
+        gun.LaserSight = new GameObject("LaserSight").AddComponent<tk2dTiledSprite>();
+        gun.LaserSight.dimensions = new Vector2(2f, 1f);
+        gun.DoubleWideLaserSight = doubleWide;
+        gun.GetComponent<LaserSightBouncer>().Start();
+        gun.GetComponent<LaserSightBouncer>().LateUpdate();
+        return gun;
+    }
+
+    private static tk2dTiledSprite Bounce => GameObject.Scene.Select(o => o.GetComponent<tk2dTiledSprite>()).SingleOrDefault(sprite => sprite);
+
+    [Fact]
+    public void LaserSightBouncesOffTheWall()
+    {
+        Gun gun = ChallengeGun(false, Wall(-3f, 1f, 0f));
+
+        Assert.Same(gun.barrelOffset, Bounce.transform.parent);
+        Assert.Equal(-1f, (Bounce.transform.rotation * new Vector3(1f, 0f, 0f)).x, 3);
+        Assert.Equal(127.5f, Bounce.dimensions.x, 2);
+    }
+
+    [Theory]
+    [InlineData(0, false, 480f)] // no wall within 30 units
+    [InlineData(1, false, 127.5f)] // through a breakable that doesn't stop bullets
+    [InlineData(2, false, 80f)] // a slanted wall
+    [InlineData(2, true, 79f)] // a slanted wall: the nearer of the two rays
+    public void BounceRunsToTheNextWall(int room, bool doubleWide, float length)
+    {
+        SpeculativeRigidbody[][] rooms =
+        {
+            new SpeculativeRigidbody[0],
+            new[] { Wall(0f, 1f, 0f, true), Wall(-3f, 1f, 0f) },
+            new[] { Wall(0f, 0.70710677f, 0.70710677f) },
+        };
+        ChallengeGun(doubleWide, rooms[room]);
+        Assert.Equal(length, Bounce.dimensions.x, 2);
+    }
+
+    [Fact]
+    public void BounceGoesWithTheLaserSight()
+    {
+        Gun gun = ChallengeGun(false);
+        tk2dTiledSprite bounce = Bounce;
+        gun.LaserSight = null;
+
+        gun.GetComponent<LaserSightBouncer>().LateUpdate();
+
+        Assert.True(bounce == null);
+    }
 }
