@@ -111,11 +111,9 @@ public class HexTweaks : ETGModule
                 if (GameManager.Instance.CurrentLevelOverrideState != GameManager.LevelOverrideState.CHARACTER_PAST && GameManager.Instance.CurrentLevelOverrideState != GameManager.LevelOverrideState.END_TIMES
                     && GameManager.Instance.CurrentLevelOverrideState != GameManager.LevelOverrideState.TUTORIAL)
                 {
-                    Gun previousGun = null;
+                    Gun previousGun = primaryPlayer.CurrentGun;
 
-                    previousGun = primaryPlayer.CurrentGun;
-
-                    var gun = (PickupObject)ETGMod.Databases.Items["Pea_Shooter"];
+                    var gun = ETGMod.Databases.Items["Pea_Shooter"];
 
                     primaryPlayer.inventory.AddGunToInventory(gun as Gun);
 
@@ -173,8 +171,7 @@ public class BossRushFix : MonoBehaviour
     {
         if (GameManager.Instance.CurrentGameMode == GameManager.GameMode.BOSSRUSH)
         {
-            ItemDB items = ETGMod.Databases.Items;
-            ItemDB itemDb = items;
+            ItemDB itemDb = ETGMod.Databases.Items;
             otherPickups = new PickupObject[]
             {
                 itemDb["SmallHeart"],
