@@ -272,7 +272,7 @@ public class LaserSightBouncer : MonoBehaviour
 
         int mask = CollisionMask.LayerToMask(CollisionLayer.HighObstacle, CollisionLayer.BulletBlocker, !(this.gun.CurrentOwner is PlayerController) ? CollisionLayer.PlayerHitBox : CollisionLayer.EnemyHitBox, CollisionLayer.BulletBreakable);
         Vector2 nudgeVector = this.gun.barrelOffset.transform.TransformPoint(new Vector2((this.gun.LaserSight.dimensions.x - 2f) * pixel, 0f));
-        PhysicsEngine.Instance.Raycast(nudgeVector, BraveMathCollege.DegreesToVector(gun.CurrentAngle, 1), 30f, out rayCast, true, true, mask, new CollisionLayer?(), false, (SpeculativeRigidbody otherRigidbody) => otherRigidbody.minorBreakable != null && !otherRigidbody.minorBreakable.stopsBullets);
+        PhysicsEngine.Instance.Raycast(nudgeVector, BraveMathCollege.DegreesToVector(gun.CurrentAngle, 1), 30f, out rayCast, true, true, mask, null, false, (SpeculativeRigidbody otherRigidbody) => otherRigidbody.minorBreakable != null && !otherRigidbody.minorBreakable.stopsBullets);
 
         Vector2 refractStart = PhysicsEngine.PixelToUnitMidpoint(rayCast.LastRayPixel);
         Vector2 normal = rayCast.Normal;
@@ -300,7 +300,7 @@ public class LaserSightBouncer : MonoBehaviour
                 this.m_extantLaserSight.renderer.enabled = false;
             }
         }
-        this.m_extantLaserSight.transform.localPosition = new Vector3(this.gun.LaserSight.dimensions[0] * 0.0625f, 0.0f, 0.0f);
+        this.m_extantLaserSight.transform.localPosition = new Vector3(this.gun.LaserSight.dimensions[0] * LaserSightBouncer.pixel, 0.0f, 0.0f);
         this.m_extantLaserSight.transform.rotation = Quaternion.Euler(0.0f, 0.0f, startangle);
 
         // Creates and positions the beam end. Does everything again, but from the bounce point, and in the new direction.
@@ -311,7 +311,7 @@ public class LaserSightBouncer : MonoBehaviour
             float num2 = float.MaxValue;
             if (!this.gun.DoubleWideLaserSight)
             {
-                if (PhysicsEngine.Instance.Raycast(refractStart, targetAngle, 30f, out rayCast, true, true, mask, new CollisionLayer?(), false, (SpeculativeRigidbody otherRigidbody) => otherRigidbody.minorBreakable != null && !otherRigidbody.minorBreakable.stopsBullets))
+                if (PhysicsEngine.Instance.Raycast(refractStart, targetAngle, 30f, out rayCast, true, true, mask, null, false, (SpeculativeRigidbody otherRigidbody) => otherRigidbody.minorBreakable != null && !otherRigidbody.minorBreakable.stopsBullets))
                 {
                     flag1 = true;
                     num2 = rayCast.Distance;
@@ -321,13 +321,13 @@ public class LaserSightBouncer : MonoBehaviour
             else
             {
                 Vector2 unitV = BraveMathCollege.DegreesToVector(targetAngle.ToAngle() + 90f);
-                if (PhysicsEngine.Instance.Raycast(refractStart + unitV * LaserSightBouncer.pixel, targetAngle, 30f, out rayCast, true, true, mask, new CollisionLayer?(), false, (SpeculativeRigidbody otherRigidbody) => otherRigidbody.minorBreakable != null && !otherRigidbody.minorBreakable.stopsBullets))
+                if (PhysicsEngine.Instance.Raycast(refractStart + unitV * LaserSightBouncer.pixel, targetAngle, 30f, out rayCast, true, true, mask, null, false, (SpeculativeRigidbody otherRigidbody) => otherRigidbody.minorBreakable != null && !otherRigidbody.minorBreakable.stopsBullets))
                 {
                     flag1 = true;
                     num2 = Mathf.Min(num2, rayCast.Distance);
                 }
                 RaycastResult.Pool.Free(ref rayCast);
-                if (PhysicsEngine.Instance.Raycast(refractStart - unitV * LaserSightBouncer.pixel, targetAngle, 30f, out rayCast, true, true, mask, new CollisionLayer?(), false, (SpeculativeRigidbody otherRigidbody) => otherRigidbody.minorBreakable != null && !otherRigidbody.minorBreakable.stopsBullets))
+                if (PhysicsEngine.Instance.Raycast(refractStart - unitV * LaserSightBouncer.pixel, targetAngle, 30f, out rayCast, true, true, mask, null, false, (SpeculativeRigidbody otherRigidbody) => otherRigidbody.minorBreakable != null && !otherRigidbody.minorBreakable.stopsBullets))
                 {
                     flag1 = true;
                     num2 = Mathf.Min(num2, rayCast.Distance);
