@@ -284,13 +284,13 @@ public class LaserSightBouncer : MonoBehaviour
         // Create and position the beam start
         if (this.m_extantLaserSight == null)
         {
-            string str = "Global VFX/VFX_LaserSight";
+            string laserSightPath = "Global VFX/VFX_LaserSight";
             if (!(this.gun.CurrentOwner is PlayerController))
             {
-                str = this.gun.LaserSightIsGreen ? "Global VFX/VFX_LaserSight_Enemy_Green" : "Global VFX/VFX_LaserSight_Enemy";
+                laserSightPath = this.gun.LaserSightIsGreen ? "Global VFX/VFX_LaserSight_Enemy_Green" : "Global VFX/VFX_LaserSight_Enemy";
             }
 
-            this.m_extantLaserSight = SpawnManager.SpawnVFX((GameObject)Resources.Load(str), false).GetComponent<tk2dTiledSprite>();
+            this.m_extantLaserSight = SpawnManager.SpawnVFX((GameObject)Resources.Load(laserSightPath), false).GetComponent<tk2dTiledSprite>();
             this.m_extantLaserSight.IsPerpendicular = false;
             this.m_extantLaserSight.HeightOffGround = 0.25f;
             this.m_extantLaserSight.renderer.enabled = this.gun.transform.GetComponent<MeshRenderer>().enabled;
@@ -307,14 +307,14 @@ public class LaserSightBouncer : MonoBehaviour
         // The math required to deal with noise on the beam end from the initial calculation was too hard for me to figure out so I just left it in.
         if (this.m_extantLaserSight.renderer.enabled)
         {
-            bool flag1 = false;
-            float num2 = float.MaxValue;
+            bool hitSomething = false;
+            float hitDistance = float.MaxValue;
             if (!this.gun.DoubleWideLaserSight)
             {
                 if (PhysicsEngine.Instance.Raycast(refractStart, targetAngle, 30f, out rayCast, true, true, mask, null, false, (SpeculativeRigidbody otherRigidbody) => otherRigidbody.minorBreakable != null && !otherRigidbody.minorBreakable.stopsBullets))
                 {
-                    flag1 = true;
-                    num2 = rayCast.Distance;
+                    hitSomething = true;
+                    hitDistance = rayCast.Distance;
                 }
                 RaycastResult.Pool.Free(ref rayCast);
             }
@@ -323,18 +323,18 @@ public class LaserSightBouncer : MonoBehaviour
                 Vector2 unitV = BraveMathCollege.DegreesToVector(targetAngle.ToAngle() + 90f);
                 if (PhysicsEngine.Instance.Raycast(refractStart + unitV * LaserSightBouncer.pixel, targetAngle, 30f, out rayCast, true, true, mask, null, false, (SpeculativeRigidbody otherRigidbody) => otherRigidbody.minorBreakable != null && !otherRigidbody.minorBreakable.stopsBullets))
                 {
-                    flag1 = true;
-                    num2 = Mathf.Min(num2, rayCast.Distance);
+                    hitSomething = true;
+                    hitDistance = Mathf.Min(hitDistance, rayCast.Distance);
                 }
                 RaycastResult.Pool.Free(ref rayCast);
                 if (PhysicsEngine.Instance.Raycast(refractStart - unitV * LaserSightBouncer.pixel, targetAngle, 30f, out rayCast, true, true, mask, null, false, (SpeculativeRigidbody otherRigidbody) => otherRigidbody.minorBreakable != null && !otherRigidbody.minorBreakable.stopsBullets))
                 {
-                    flag1 = true;
-                    num2 = Mathf.Min(num2, rayCast.Distance);
+                    hitSomething = true;
+                    hitDistance = Mathf.Min(hitDistance, rayCast.Distance);
                 }
                 RaycastResult.Pool.Free(ref rayCast);
             }
-            this.m_extantLaserSight.dimensions = new Vector2(!flag1 ? 480f : num2 / LaserSightBouncer.pixel, 1f);
+            this.m_extantLaserSight.dimensions = new Vector2(!hitSomething ? 480f : hitDistance / LaserSightBouncer.pixel, 1f);
             this.m_extantLaserSight.ForceRotationRebuild();
             this.m_extantLaserSight.UpdateZDepth();
         }
